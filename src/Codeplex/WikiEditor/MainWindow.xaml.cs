@@ -612,14 +612,15 @@ namespace Codeplex.WikiEditor
                             xWikiText += TextElementToWikiText(xLI, pPlainText);
                         }
                         // Once the outermost list finishes (prefix of two characters or fewer),
-                        // the prefix is cleared so the next top-level list starts fresh.
+                        // the prefix is cleared so the next top-level list starts fresh. A nested
+                        // list drops its own marker, the last one, keeping the trailing space.
                         if (mListStartSign.Length <= 2)
                         {
                             mListStartSign = string.Empty;
                         }
                         else
                         {
-                            mListStartSign = mListStartSign.Substring(1, mListStartSign.Length - 1);
+                            mListStartSign = mListStartSign.Remove(mListStartSign.Length - 2, 1);
                         }
                     }
                     else if (pFrameworkContentElement is Paragraph)
