@@ -124,6 +124,13 @@ namespace Codeplex.WikiEditor
             // Assigned to the field directly because the title has already been built and
             // TextChanged has not fired yet.
             mDocumentChanged = false;
+
+            // The file association starts the program with the document's path as its argument.
+            string[] xArgs = Environment.GetCommandLineArgs();
+            if (xArgs.Length > 1)
+            {
+                Load(xArgs[1]);
+            }
         }
         /// <summary>
         /// Converts the document tree recursively into the XML saved to .CoPlWikiDoc files. Element
@@ -1044,22 +1051,29 @@ namespace Codeplex.WikiEditor
             xOFD.Filter = "Codeplex Wiki Document (.CoPlWikiDoc)|*.CoPlWikiDoc";
             if (xOFD.ShowDialog() == true)
             {
-                string xFileName = xOFD.FileName;
-                using (FileStream xFS = new FileStream(xFileName, FileMode.Open))
-                {
-                    XDocument xXML = XDocument.Load(xFS);
-                    RTB_Editor.Document = (FlowDocument)XMLToElement(xXML.Element("FlowDocument"));
-                }
-
-                // The flag is reset after the document is replaced, because replacing it can raise
-                // TextChanged.
-                DocumentChanged = false;
-                CurrentFileName = xFileName;
-                TB_WikiText.Text = string.Empty;
-                TB_URL.Text = string.Empty;
-                TB_Text.Text = string.Empty;
+                Load(xOFD.FileName);
             }
 
+        }
+
+        /// <summary>
+        /// Reads a .CoPlWikiDoc file into the editor; used by Open and by the start with a path.
+        /// </summary>
+        private void Load(string pFileName)
+        {
+            using (FileStream xFS = new FileStream(pFileName, FileMode.Open))
+            {
+                XDocument xXML = XDocument.Load(xFS);
+                RTB_Editor.Document = (FlowDocument)XMLToElement(xXML.Element("FlowDocument"));
+            }
+
+            // The flag is reset after the document is replaced, because replacing it can raise
+            // TextChanged.
+            DocumentChanged = false;
+            CurrentFileName = pFileName;
+            TB_WikiText.Text = string.Empty;
+            TB_URL.Text = string.Empty;
+            TB_Text.Text = string.Empty;
         }
 
         private void Save()
