@@ -118,7 +118,8 @@ namespace Codeplex.WikiEditor
             {
                 CB_DestTanslationLanguage.Items.Add(CI.DisplayName);
             }
-            CB_DestTanslationLanguage.SelectedItem = CultureInfo.CurrentUICulture.DisplayName;
+            // The list holds neutral cultures, so a specific UI culture preselects its parent.
+            CB_DestTanslationLanguage.SelectedItem = (CultureInfo.CurrentUICulture.IsNeutralCulture ? CultureInfo.CurrentUICulture : CultureInfo.CurrentUICulture.Parent).DisplayName;
 
             UpdateTitle();
             // Assigned to the field directly because the title has already been built and
@@ -259,6 +260,11 @@ namespace Codeplex.WikiEditor
                         else if (pFrameworkContentElement is Underline)
                         {
                             xCreatedElement = new XElement("Underline");
+                        }
+                        else
+                        {
+                            // A plain span, e.g. from pasted rich text, keeps its inlines.
+                            xCreatedElement = new XElement("Span");
                         }
                         foreach (Inline xInline in ((Span)pFrameworkContentElement).Inlines)
                         {
@@ -426,6 +432,11 @@ namespace Codeplex.WikiEditor
                     Underline xUnderline = new Underline();
                     xUnderline.Inlines.AddRange(xChildren);
                     xElement = xUnderline;
+                    break;
+                case "span":
+                    Span xSpan = new Span();
+                    xSpan.Inlines.AddRange(xChildren);
+                    xElement = xSpan;
                     break;
                 case "listitem":
                     ListItem xLI = new ListItem();
@@ -1014,8 +1025,8 @@ namespace Codeplex.WikiEditor
 
         /// <summary>
         /// Walks up the parent chain from the caret until it finds a TableRow and appends one
-        /// bordered cell to that row only. Outside a table the walk ends at the root and nothing
-        /// changes.
+        /// bordered cell to that row only. Outside a table the walk ends at the document, whose
+        /// parent is the editor control, and nothing changes.
         /// </summary>
         private void AddCellToTable(FrameworkContentElement pParent)
         {
@@ -1027,7 +1038,7 @@ namespace Codeplex.WikiEditor
             {
                 ((TableRow)pParent).Cells.Add(new TableCell(new Paragraph()) { BorderBrush = Brushes.Black, BorderThickness = new Thickness(1) });
             }
-            else if (pParent.Parent != null)
+            else if (pParent.Parent is FrameworkContentElement)
             {
                 AddCellToTable((FrameworkContentElement)pParent.Parent);
             }
@@ -1116,8 +1127,8 @@ namespace Codeplex.WikiEditor
         }
 
         /// <summary>
-        /// Returns false only when the user picks Cancel, which callers use to abort New, Open or
-        /// closing the window.
+        /// Returns false when the user picks Cancel or cancels the save dialog, which callers use to
+        /// abort New, Open or closing the window.
         /// </summary>
         private bool CheckUnsaved()
         {
@@ -1133,6 +1144,8 @@ namespace Codeplex.WikiEditor
                     case MessageBoxResult.Yes:
                         {
                             Save();
+                            // A cancelled save dialog leaves the document unsaved.
+                            xReturn = !mDocumentChanged;
                             break;
                         }
                     case MessageBoxResult.Cancel:
@@ -1236,14 +1249,16 @@ namespace Codeplex.WikiEditor
             // "%1", then maps the .CoPlWikiDoc extension to that ProgID.
             RegistryKey xKey = Registry.ClassesRoot.CreateSubKey("CoPlWikiEditor");
             xKey.SetValue("", "Codeplex WikiEditor");
-            xKey = xKey.CreateSubKey("shell");
-            xKey = xKey.CreateSubKey("open");
-            xKey = xKey.CreateSubKey("command");
+            xKey.Close();
+            // CreateSubKey creates the missing keys along the path.
+            xKey = Registry.ClassesRoot.CreateSubKey(@"CoPlWikiEditor\shell\open\command");
             // CodeBase is a file URI. Removing the scheme prefix leaves a path usable on the
             // command line.
             xKey.SetValue("", string.Format(@"""{0}"" ""%1""", Assembly.GetExecutingAssembly().GetName().CodeBase.Replace(@"file:///", "")));
+            xKey.Close();
             RegistryKey xKey2 = Registry.ClassesRoot.CreateSubKey(".CoPlWikiDoc");
             xKey2.SetValue("", "CoPlWikiEditor");
+            xKey2.Close();
         }
 
         private void DeleteFileAssociation()
@@ -1266,7 +1281,12 @@ namespace Codeplex.WikiEditor
         private void B_SetSelectionToLanguage_Click(object sender, RoutedEventArgs e)
         {
             // Combo entries are display names, so the culture is found by matching DisplayName.
-            // First throws if no specific culture matches.
+            // First throws if no specific culture matches. A selection in several languages clears
+            // the combo, so there is nothing to apply.
+            if (CB_SpellCheckLanguage.SelectedItem == null)
+            {
+                return;
+            }
             CultureInfo xCI = CultureInfo.GetCultures(CultureTypes.SpecificCultures).Where(CI => CI.DisplayName == CB_SpellCheckLanguage.SelectedItem.ToString()).First();
             RTB_Editor.Selection.ApplyPropertyValue(FrameworkContentElement.LanguageProperty, XmlLanguage.GetLanguage(xCI.IetfLanguageTag));
         }
