@@ -148,9 +148,9 @@ namespace Codeplex.WikiEditor
                 {
                     if (pFrameworkContentElement is FormattedCode)
                     {
-                        FormattedCode xFormatedCode = (FormattedCode)pFrameworkContentElement;
-                        xCreatedElement = new XElement("FormattedCode", new XAttribute("Format", xFormatedCode.CodeFormat));
-                        foreach (Inline xInline in xFormatedCode.Inlines)
+                        FormattedCode xFormattedCode = (FormattedCode)pFrameworkContentElement;
+                        xCreatedElement = new XElement("FormattedCode", new XAttribute("Format", xFormattedCode.CodeFormat));
+                        foreach (Inline xInline in xFormattedCode.Inlines)
                         {
                             xCreatedElement.Add(ElementsToXML(xInline));
                         }
@@ -480,7 +480,7 @@ namespace Codeplex.WikiEditor
         /// Translates run text in place and walks the same element kinds as the XML conversion.
         /// Code blocks and line breaks are left untouched.
         /// </summary>
-        private FrameworkContentElement Translate(FrameworkContentElement pFrameworkContentElement, GoogleTranslateConnector pTanslateEngine, string pDestLanguage)
+        private FrameworkContentElement Translate(FrameworkContentElement pFrameworkContentElement, GoogleTranslateConnector pTranslateEngine, string pDestLanguage)
         {
             FrameworkContentElement xElement = null;
             if (pFrameworkContentElement is TextElement)
@@ -497,28 +497,28 @@ namespace Codeplex.WikiEditor
                         // document during the walk do not invalidate the enumerator.
                         foreach (ListItem xLI in new List<ListItem>(((List)pFrameworkContentElement).ListItems))
                         {
-                            Translate(xLI, pTanslateEngine, pDestLanguage);
+                            Translate(xLI, pTranslateEngine, pDestLanguage);
                         }
                     }
                     else if (pFrameworkContentElement is Paragraph)
                     {
                         foreach (Inline xInline in new List<Inline>(((Paragraph)pFrameworkContentElement).Inlines))
                         {
-                            Translate(xInline, pTanslateEngine, pDestLanguage);
+                            Translate(xInline, pTranslateEngine, pDestLanguage);
                         }
                     }
                     else if (pFrameworkContentElement is Section)
                     {
                         foreach (Block xBlock in new List<Block>(((Section)pFrameworkContentElement).Blocks))
                         {
-                            Translate(xBlock, pTanslateEngine, pDestLanguage);
+                            Translate(xBlock, pTranslateEngine, pDestLanguage);
                         }
                     }
                     else if (pFrameworkContentElement is Table)
                     {
                         foreach (TableRowGroup xTRG in new List<TableRowGroup>(((Table)pFrameworkContentElement).RowGroups))
                         {
-                            Translate(xTRG, pTanslateEngine, pDestLanguage);
+                            Translate(xTRG, pTranslateEngine, pDestLanguage);
                         }
                     }
                 }
@@ -535,14 +535,14 @@ namespace Codeplex.WikiEditor
                         // IETF tag, e.g. "de-DE" gives "de". The run is then relabelled with the
                         // destination language so a second translation starts from the new
                         // language.
-                        xRun.Text = pTanslateEngine.Translate(xRun.Text, xRun.Language.IetfLanguageTag.Substring(0, 2), pDestLanguage);
+                        xRun.Text = pTranslateEngine.Translate(xRun.Text, xRun.Language.IetfLanguageTag.Substring(0, 2), pDestLanguage);
                         xRun.Language = XmlLanguage.GetLanguage(pDestLanguage); // Nach Übersetzen auf neue Sprache umstellen
                     }
                     else if (pFrameworkContentElement is Span)
                     {
                         foreach (Inline xInline in new List<Inline>(((Span)pFrameworkContentElement).Inlines))
                         {
-                            Translate(xInline, pTanslateEngine, pDestLanguage);
+                            Translate(xInline, pTranslateEngine, pDestLanguage);
                         }
                     }
                 }
@@ -550,28 +550,28 @@ namespace Codeplex.WikiEditor
                 {
                     foreach (Block xBlock in new List<Block>(((ListItem)pFrameworkContentElement).Blocks))
                     {
-                        Translate(xBlock, pTanslateEngine, pDestLanguage);
+                        Translate(xBlock, pTranslateEngine, pDestLanguage);
                     }
                 }
                 else if (pFrameworkContentElement is TableCell)
                 {
                     foreach (Block xBlock in new List<Block>(((TableCell)pFrameworkContentElement).Blocks))
                     {
-                        Translate(xBlock, pTanslateEngine, pDestLanguage);
+                        Translate(xBlock, pTranslateEngine, pDestLanguage);
                     }
                 }
                 else if (pFrameworkContentElement is TableRow)
                 {
                     foreach (TableCell xTC in new List<TableCell>(((TableRow)pFrameworkContentElement).Cells))
                     {
-                        Translate(xTC, pTanslateEngine, pDestLanguage);
+                        Translate(xTC, pTranslateEngine, pDestLanguage);
                     }
                 }
                 else if (pFrameworkContentElement is TableRowGroup)
                 {
                     foreach (TableRow xTR in new List<TableRow>(((TableRowGroup)pFrameworkContentElement).Rows))
                     {
-                        Translate(xTR, pTanslateEngine, pDestLanguage);
+                        Translate(xTR, pTranslateEngine, pDestLanguage);
                     }
                 }
             }
@@ -579,7 +579,7 @@ namespace Codeplex.WikiEditor
             {
                 foreach (Block xBlock in new List<Block>(RTB_Editor.Document.Blocks))
                 {
-                    Translate(xBlock, pTanslateEngine, pDestLanguage);
+                    Translate(xBlock, pTranslateEngine, pDestLanguage);
                 }
             }
             return xElement;
