@@ -371,8 +371,7 @@ namespace Codeplex.WikiEditor
                     xElement = xTable;
                     break;
                 case "linebreak":
-                    LineBreak xLB = new LineBreak();
-                    xElement = xLB;
+                    xElement = new LineBreak();
                     break;
                 case "run":
                     Run xRun = new Run();
@@ -625,7 +624,7 @@ namespace Codeplex.WikiEditor
                             mListStartSign = mListStartSign.Trim() + "* ";
                         }
 
-                        foreach (ListItem xLI in ((List)pFrameworkContentElement).ListItems)
+                        foreach (ListItem xLI in xList.ListItems)
                         {
                             xWikiText += TextElementToWikiText(xLI, pPlainText);
                         }
