@@ -1367,25 +1367,25 @@ namespace Codeplex.WikiEditor
                 switch (Convert.ToInt32(xSelFontSize))
                 {
                     case 13:
-                        CB_Header.SelectedIndex = 0;
+                        CB_Header.SelectedIndex = (int)Headers.None;
                         break;
                     case 15:
-                        CB_Header.SelectedIndex = 6;
+                        CB_Header.SelectedIndex = (int)Headers.Header6;
                         break;
                     case 17:
-                        CB_Header.SelectedIndex = 5;
+                        CB_Header.SelectedIndex = (int)Headers.Header5;
                         break;
                     case 19:
-                        CB_Header.SelectedIndex = 4;
+                        CB_Header.SelectedIndex = (int)Headers.Header4;
                         break;
                     case 21:
-                        CB_Header.SelectedIndex = 3;
+                        CB_Header.SelectedIndex = (int)Headers.Header3;
                         break;
                     case 23:
-                        CB_Header.SelectedIndex = 2;
+                        CB_Header.SelectedIndex = (int)Headers.Header2;
                         break;
                     case 25:
-                        CB_Header.SelectedIndex = 1;
+                        CB_Header.SelectedIndex = (int)Headers.Header1;
                         break;
                 }
             }
